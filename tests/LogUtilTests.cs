@@ -1,6 +1,6 @@
 using System;
 using System.IO;
-using System.Runtime.InteropServices;
+using System.Linq;
 using Caltetix.HA.MidBase.Util;
 
 namespace Tests;
@@ -72,30 +72,20 @@ public class LogUtilTests
 		Assert.DoesNotContain("EVENT", Ex(dir));
 	}
 
-	[DllImport("logutil")]
-	private static extern unsafe int log_init(string name, void** handle, int maxSize, int option, string app, string subApp);
-
-	[DllImport("logutil")]
-	private static extern unsafe int log_write(void* handle, int level, uint eventId, string text);
-
-	[DllImport("logutil")]
-	private static extern unsafe int log_term(void* handle);
-
 	[Fact]
-	public unsafe void NativeLog_MovesAFullFileToDotOne()
+	public void LogLines_MoveAFullOutputToDotOne()
 	{
 		string dir = Fresh();
-		void* handle = null;
-		log_init("rotate", &handle, 250, 0, "HA", "test");
-		string path = Path.Combine(dir, "rotate.log");
-		for (int i = 0; i < 4; i++)
+		// Ten lines of 1 MB reach the 10 MB limit, so the eleventh moves them to .1 first.
+		string big = new string('x', 1024 * 1024);
+		for (int i = 0; i < 11; i++)
 		{
-			log_write(handle, 4, 0, "line " + i + new string('x', 60));
+			LogUtilCLP.Info(i + big);
 		}
-		log_term(handle);
-		// 3 lines of about 100 bytes reach 250, so the 4th write moves them to .1 first.
-		Assert.Equal(3, File.ReadAllLines(path + ".1").Length);
-		Assert.Contains("line 3", File.ReadAllText(path));
-		Assert.DoesNotContain("line 2", File.ReadAllText(path));
+		string main = Path.Combine(dir, Name + ".log");
+		Assert.Equal(10, File.ReadLines(main + ".1").Count());
+		Assert.Single(File.ReadLines(main));
+		Assert.Contains("10" + big, File.ReadAllText(main));
+		Directory.Delete(dir, true);
 	}
 }

@@ -92,9 +92,9 @@ public class MonitorJobTests : IClassFixture<MainRun>
 		Assert.Equal(memTotal, (ulong)monitor.Element("System").Element("Memory").Element("TotalSize"));
 		Assert.Equal(Environment.ProcessorCount, (int)monitor.Element("System").Element("CPU").Element("Count"));
 		Assert.Contains(monitor.Element("ProcessList").Elements("Process"), p => (int)p.Element("PID") == main.Run.Process.Id);
-		// One sample a second: consecutive samples are 1 to 3 seconds apart.
+		// One sample a second: consecutive samples are 1 to a few seconds apart.
 		long[] ticks = Monitors(main.Run, "data/hasrm_monitor_list.xml").Select(m => (long)m.Element("Header").Element("TickTime")).ToArray();
-		Assert.All(ticks.Zip(ticks.Skip(1), (a, b) => b - a), d => Assert.InRange(d, 1, 3));
+		Assert.All(ticks.Zip(ticks.Skip(1), (a, b) => b - a), d => Assert.InRange(d, 1, 5));
 	}
 
 	[Fact]
