@@ -155,6 +155,8 @@ namespace Caltetix.HA.SystemResourceMonitor.OperationFunction
         {
             var now = DateTime.Now;
             var processors = new Dao.PerfOSProcessor().Enumerate();
+            var threads = new Dao.PerfOSSystem().Enumerate().FirstOrDefault()?.Threads ?? 0;
+            var handles = (ulong)new Dao.Process().Enumerate().Sum(p => (long)p.HandleCount);
             var systems = new List<OSystem>();
             foreach (ManagementObject mo in objects)
             {
@@ -172,8 +174,8 @@ namespace Caltetix.HA.SystemResourceMonitor.OperationFunction
                     MemoryCurrentSize = total - (ulong)mo["FreePhysicalMemory"],
                     SizeStoredInPagingFiles = swap,
                     SwapCurrentSize = swap - (ulong)mo["FreeSpaceInPagingFiles"],
-                    ThreadCurrentCount = new Dao.PerfOSSystem().Enumerate().FirstOrDefault()?.Threads ?? 0,
-                    FileCurrentCount = (ulong)new Dao.Process().Enumerate().Sum(p => (long)p.HandleCount),
+                    ThreadCurrentCount = threads,
+                    FileCurrentCount = handles,
                     NumberOfProcesses = (uint)mo["NumberOfProcesses"]
                 });
             }
