@@ -166,16 +166,25 @@ namespace System.Management
 			return values;
 		}
 
-		private static string ReadOrNull(string path)
+		/// <summary>
+		/// What read gives, or the fallback when the file can't be read (the process has gone, or
+		/// it is not ours to read).
+		/// </summary>
+		private static T OrDefault<T>(Func<T> read, T fallback)
 		{
 			try
 			{
-				return File.ReadAllText(path);
+				return read();
 			}
 			catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
 			{
-				return null;
+				return fallback;
 			}
+		}
+
+		private static string ReadOrNull(string path)
+		{
+			return OrDefault(() => File.ReadAllText(path), null);
 		}
 
 		internal static List<Dictionary<string, object>> PerfProcesses()
@@ -264,30 +273,9 @@ namespace System.Management
 				}
 				string[] f = stat.Value.Fields;
 				string dir = Path.Combine(Root, pid);
-				var io = new Dictionary<string, ulong>();
-				try
-				{
-					io = KeyValues(Path.Combine(pid, "io"));
-				}
-				catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
-				{
-				}
-				uint handles = 0;
-				try
-				{
-					handles = (uint)Directory.GetFiles(Path.Combine(dir, "fd")).Length;
-				}
-				catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
-				{
-				}
-				string executable = null;
-				try
-				{
-					executable = new FileInfo(Path.Combine(dir, "exe")).LinkTarget;
-				}
-				catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
-				{
-				}
+				var io = OrDefault(() => KeyValues(Path.Combine(pid, "io")), new Dictionary<string, ulong>());
+				uint handles = OrDefault(() => (uint)Directory.GetFiles(Path.Combine(dir, "fd")).Length, 0u);
+				string executable = OrDefault(() => new FileInfo(Path.Combine(dir, "exe")).LinkTarget, null);
 				string commandLine = ReadOrNull(Path.Combine(dir, "cmdline"))?.TrimEnd('\0').Replace('\0', ' ');
 				DateTime created = DateTimeOffset.FromUnixTimeSeconds((long)bootTime).LocalDateTime.AddSeconds(ulong.Parse(f[19]) / ClockTicks);
 				rows.Add(new Dictionary<string, object>
