@@ -914,7 +914,7 @@ namespace Caltetix.HA.SystemResourceMonitor.MonitorFunction
                 const int timeout = 30000;
                 // The script is run only when a path is configured and the file exists. Otherwise
                 // the notice is dropped with a warning, and isFirst stays true.
-                var shmProcess = Common.ExecCmd(cmdpath, args);
+                using var shmProcess = Common.ExecCmd(cmdpath, args);
                 //終了を待つ
                 if (!shmProcess.WaitForExit(timeout))
                 {
@@ -1959,10 +1959,6 @@ namespace Caltetix.HA.SystemResourceMonitor.MonitorFunction
                     // 監視情報要素の終了タグ
                     xml.SetEndElement();
                 }
-
-                // Closes an element opened before this point; the root element itself is closed by
-                // Close below.
-                xml.SetEndElement();
 
                 // ファイルを閉じる直前にルート要素の終了タグを出力
                 xml.Close("hasrm_monitor_list");

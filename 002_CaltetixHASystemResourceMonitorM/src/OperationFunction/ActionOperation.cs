@@ -63,7 +63,7 @@ namespace Caltetix.HA.SystemResourceMonitor.OperationFunction
                 }
                 string args = "action " + section.Key + " " + name;
                 LogUtilCLP.Trace("ActionOperation " + script + " " + args);
-                var process = Common.ExecCmd(script, args);
+                using var process = Common.ExecCmd(script, args);
                 if (!process.WaitForExit(ScriptTimeOut))
                 {
                     process.Kill();
