@@ -43,8 +43,8 @@ public sealed class HostRun
 		Process = Process.Start(start);
 	}
 
-	public static string Conf(int analyze, string disk, int fileSizeKB = 1024, int stat = 1) =>
-		$"MONITOR_INTERVAL=1\nANALYZE_INTERVAL={analyze}\nMONITOR_FILE_SIZE={fileSizeKB}\nMONITOR_FILE_NUM=2\nSTATINFO_EXECUTE={stat}\n" +
+	public static string Conf(int analyze, string disk, int stat = 1) =>
+		$"MONITOR_INTERVAL=1\nANALYZE_INTERVAL={analyze}\nMONITOR_FILE_SIZE=1024\nMONITOR_FILE_NUM=2\nSTATINFO_EXECUTE={stat}\n" +
 		$"[DISKCAPACITY]\nMONITOR_DISK_CAPACITY={disk}\nMONITOR_INTERVAL=1\nANALYZE_INTERVAL={analyze}\nMONITOR_FILE_SIZE=1024\nMONITOR_FILE_NUM=2\n";
 
 	public string PathOf(string relative) => Path.Combine(InstallPath, relative);

@@ -31,7 +31,7 @@ public sealed class MainRun
 
 	public MainRun()
 	{
-		Run = new HostRun(HostRun.Conf(3, "ENABLE", fileSizeKB: 1024), Sg, staleRequest: "STOP");
+		Run = new HostRun(HostRun.Conf(3, "ENABLE"), Sg, staleRequest: "STOP");
 		Thread.Sleep(2000);
 		Run.Request("a", "MON_START sys1");
 		Run.Request("b", "MON_START proc1");
