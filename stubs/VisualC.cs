@@ -1,5 +1,5 @@
 // Stand-in for the Microsoft.VisualC attributes of .NET Framework, which .NET 10 lacks.
-// They only mark the native structs of 001_Util and carry no behaviour.
+// They only mark the native structs of Caltetix.HA.MidBase.Util and carry no behaviour.
 using System;
 
 namespace Microsoft.VisualC
