@@ -47,10 +47,10 @@ internal partial class Module1
 	{
 	}
 
-	// ログ出力先のハンドル（ep: メインログ、イベントログも兼ねる / eo: _ex ログ）
-	internal static unsafe void* ep;
+	// ログ出力先のハンドル（logHandle: メインログ、イベントログも兼ねる / exLogHandle: _ex ログ）
+	internal static unsafe void* logHandle;
 
-	internal static unsafe void* eo;
+	internal static unsafe void* exLogHandle;
 
 	internal static __enative_startup_state __native_startup_state;
 
@@ -59,24 +59,24 @@ internal partial class Module1
 
 	internal static uint __native_vcclrit_reason = uint.MaxValue;
 
-	// ap: 既定ドメイン初期化済み、at: ネイティブ初期化済み、ar: 後処理が必要、bc: この領域で C ランタイムを開始した
-	internal static bool ap;
+	// 既定ドメイン初期化済み、ネイティブ初期化済み、後処理が必要、この領域で C ランタイムを開始した
+	internal static bool defaultDomainInitialized;
 
-	internal static bool at;
+	internal static bool defaultDomainNativeInitialized;
 
-	internal static bool ar;
+	internal static bool needsUninitialization;
 
-	internal static bool bc;
+	internal static bool startedCRuntime;
 
 	// 読み込まれているモジュールの数
-	internal static int au;
+	internal static int moduleCount;
 
 	// 終了処理リスト（先頭、末尾、容量）
-	internal static unsafe delegate*<void>* co;
+	internal static unsafe delegate*<void>* __onexitbegin_m;
 
-	internal static unsafe delegate*<void>* cp;
+	internal static unsafe delegate*<void>* __onexitend_m;
 
-	internal static ulong cn;
+	internal static ulong __exit_list_size_m;
 
 	[DllImport("logutil", CallingConvention = CallingConvention.Cdecl, EntryPoint = "log_write")]
 	public static extern unsafe int log_write(void* pLrph, int iLevel, uint iEventId, [MarshalAs(UnmanagedType.LPUTF8Str)] string iText);
@@ -84,7 +84,7 @@ internal partial class Module1
 	/// <summary>
 	/// True in the default domain, which is the only one under .NET.
 	/// </summary>
-	internal static bool ew()
+	internal static bool IsDefaultDomain()
 	{
 		return true;
 	}
@@ -92,7 +92,7 @@ internal partial class Module1
 	/// <summary>
 	/// True when the module has native parts to start.
 	/// </summary>
-	internal static bool ey()
+	internal static bool HasNative()
 	{
 		return true;
 	}
@@ -100,15 +100,15 @@ internal partial class Module1
 	/// <summary>
 	/// Marks the default domain as initialized.
 	/// </summary>
-	internal static void fb()
+	internal static void SetDefaultDomainInitialized()
 	{
-		ap = true;
+		defaultDomainInitialized = true;
 	}
 
 	/// <summary>
 	/// Uninitializes the default domain once the last module instance has left.
 	/// </summary>
-	internal static unsafe void fs()
+	internal static unsafe void UninitializeAfterLastModule()
 	{
 		UninitializeDefaultDomain(null);
 	}
@@ -116,15 +116,15 @@ internal partial class Module1
 	/// <summary>
 	/// The initialization steps that Initialize runs.
 	/// </summary>
-	internal static unsafe void fp(LanguageSupport* support)
+	internal static unsafe void InitializeModule(LanguageSupport* support)
 	{
 		if (NeedsInitialization())
 		{
 			InitializeDefaultAppDomain(support);
-			at = true;
+			defaultDomainNativeInitialized = true;
 		}
 		appDomainInitialized = 1;
-		ar = true;
+		needsUninitialization = true;
 	}
 
 	/// <summary>
@@ -144,17 +144,17 @@ internal partial class Module1
 	/// </summary>
 	internal static unsafe void _exit_callback()
 	{
-		for (delegate*<void>* p = cp; p > co;)
+		for (delegate*<void>* p = __onexitend_m; p > __onexitbegin_m;)
 		{
 			(*--p)();
 		}
-		cp = co;
+		__onexitend_m = __onexitbegin_m;
 	}
 
 	/// <summary>
 	/// Stores the lock object in lockHandle as a GCHandle.
 	/// </summary>
-	internal static unsafe void ge(object value)
+	internal static unsafe void AllocLockHandle(object value)
 	{
 		lockHandle = GCHandle.ToIntPtr(GCHandle.Alloc(value)).ToPointer();
 	}
@@ -162,7 +162,7 @@ internal partial class Module1
 	/// <summary>
 	/// The lock object, or null when none is stored.
 	/// </summary>
-	internal static unsafe object gf()
+	internal static unsafe object GetLockObject()
 	{
 		return lockHandle != null ? GCHandle.FromIntPtr(new IntPtr(lockHandle)).Target : null;
 	}
@@ -170,7 +170,7 @@ internal partial class Module1
 	/// <summary>
 	/// Frees the lock object's handle.
 	/// </summary>
-	internal static unsafe void gg()
+	internal static unsafe void FreeLockHandle()
 	{
 		if (lockHandle != null)
 		{

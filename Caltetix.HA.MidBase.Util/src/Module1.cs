@@ -187,13 +187,13 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool NeedsInitialization()
 	{
-		return (byte)(((ew() && !ap) || (ey() && !at && __native_startup_state == __enative_startup_state.__uninitialized)) ? 1 : 0) != 0;
+		return (byte)(((IsDefaultDomain() && !defaultDomainInitialized) || (HasNative() && !defaultDomainNativeInitialized && __native_startup_state == __enative_startup_state.__uninitialized)) ? 1 : 0) != 0;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool NeedsUninitialization()
 	{
-		return ar;
+		return needsUninitialization;
 	}
 
 	internal static void ClearAppDomainInitialized()
@@ -234,7 +234,7 @@ internal partial class Module1
 	internal unsafe static void InitializeDefaultAppDomain(LanguageSupport* support)
 	{
 		SetRoot((StringRoot*)support, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
-		fb();
+		SetDefaultDomainInitialized();
 	}
 
 	[DebuggerStepThrough]
@@ -254,16 +254,16 @@ internal partial class Module1
 		_exit_callback();
 		// Flags are cleared after the exit callbacks so a later load of the domain sees an
 		// uninitialized module.
-		ap = false;
-		if (bc)
+		defaultDomainInitialized = false;
+		if (startedCRuntime)
 		{
 			// The C runtime is shut down only when this domain started it, and the startup state
 			// is reset so it can be started again.
 			_cexit();
 			__native_startup_state = __enative_startup_state.__uninitialized;
-			bc = false;
+			startedCRuntime = false;
 		}
-		at = false;
+		defaultDomainNativeInitialized = false;
 		return 0;
 	}
 
@@ -276,12 +276,12 @@ internal partial class Module1
 		if (appDomainInitialized != 0 && System.Threading.Interlocked.Exchange(ref exitCallbackRan, 1) == 0)
 		{
 			// The count is taken before the callbacks run; only the instance that brings it to
-			// zero calls fs.
-			bool num = System.Threading.Interlocked.Decrement(ref au) == 0;
+			// zero calls UninitializeAfterLastModule.
+			bool num = System.Threading.Interlocked.Decrement(ref moduleCount) == 0;
 			_app_exit_callback();
 			if ((byte)(num ? 1 : 0) != 0)
 			{
-				fs();
+				UninitializeAfterLastModule();
 			}
 		}
 	}
@@ -292,12 +292,13 @@ internal partial class Module1
 	{
 		try
 		{
-			// Undoes the increment made in Initialize; the last instance to leave calls fs.
-			bool num = System.Threading.Interlocked.Decrement(ref au) == 0;
+			// Undoes the increment made in Initialize; the last instance to leave calls
+			// UninitializeAfterLastModule.
+			bool num = System.Threading.Interlocked.Decrement(ref moduleCount) == 0;
 			AppExit();
 			if (num)
 			{
-				fs();
+				UninitializeAfterLastModule();
 			}
 		}
 		catch (Exception e) 
@@ -331,10 +332,10 @@ internal partial class Module1
 			}
 			finally
 			{
-				System.Threading.Interlocked.Increment(ref au);
+				System.Threading.Interlocked.Increment(ref moduleCount);
 				flag = true;
 			}
-			fp(support);
+			InitializeModule(support);
 		}
 		catch (Exception ex) 
 		{
@@ -412,14 +413,14 @@ internal partial class Module1
 	internal unsafe static void SetLockObject(object value)
 	{
 		lockHandle = null;
-		ge(value);
+		AllocLockHandle(value);
 	}
 
 	[DebuggerStepThrough]
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool IsLockInitialized()
 	{
-		return (byte)((gf() != null) ? 1 : 0) != 0;
+		return (byte)((GetLockObject() != null) ? 1 : 0) != 0;
 	}
 
 	[DebuggerStepThrough]
@@ -429,7 +430,7 @@ internal partial class Module1
 		{
 			object lockObject = new object();
 			lockHandle = null;
-			ge(lockObject);
+			AllocLockHandle(lockObject);
 			lockRefCount = 0;
 		}
 		// Each InitLock must be matched by one ReleaseLock or ReleaseLockRef; the lock object is
@@ -444,20 +445,20 @@ internal partial class Module1
 		// At zero the lock object is released, so a later EnterLock needs a fresh InitLock.
 		if (lockRefCount == 0)
 		{
-			gg();
+			FreeLockHandle();
 		}
 	}
 
 	[DebuggerStepThrough]
 	internal static void EnterLock()
 	{
-		System.Threading.Monitor.Enter(gf());
+		System.Threading.Monitor.Enter(GetLockObject());
 	}
 
 	[DebuggerStepThrough]
 	internal static void ExitLock()
 	{
-		System.Threading.Monitor.Exit(gf());
+		System.Threading.Monitor.Exit(GetLockObject());
 	}
 
 	[DebuggerStepThrough]
@@ -469,7 +470,7 @@ internal partial class Module1
 		// before calling the matching exit.
 		if (IsLockInitialized())
 		{
-			System.Threading.Monitor.Enter(gf());
+			System.Threading.Monitor.Enter(GetLockObject());
 			entered = true;
 		}
 		return entered;
@@ -482,7 +483,7 @@ internal partial class Module1
 		bool exited = false;
 		if (IsLockInitialized())
 		{
-			System.Threading.Monitor.Exit(gf());
+			System.Threading.Monitor.Exit(GetLockObject());
 			exited = true;
 		}
 		return exited;
@@ -502,7 +503,7 @@ internal partial class Module1
 		lockRefCount--;
 		if (lockRefCount == 0)
 		{
-			gg();
+			FreeLockHandle();
 		}
 	}
 
@@ -516,9 +517,9 @@ internal partial class Module1
 			// set below.
 			IntPtr intPtr = Marshal.AllocHGlobal(256);
 			// The pointer is stored encoded; begin and end start equal, meaning the list is empty.
-			co = (delegate*<void>*)_encode_pointer(intPtr.ToPointer());
-			cp = co;
-			cn = 32uL;
+			__onexitbegin_m = (delegate*<void>*)_encode_pointer(intPtr.ToPointer());
+			__onexitend_m = __onexitbegin_m;
+			__exit_list_size_m = 32uL;
 			result = 1;
 		}
 		return result;

@@ -21,13 +21,13 @@ public partial class LogUtilCLP
 		{
 			// The outputs are named after the program: <name>.log and <name>_ex.log.
 			string name = AppDomain.CurrentDomain.FriendlyName;
-			if (Module1.ep == null)
+			if (Module1.logHandle == null)
 			{
-				Module1.ep = Open(name);
+				Module1.logHandle = Open(name);
 			}
-			if (Module1.eo == null)
+			if (Module1.exLogHandle == null)
 			{
-				Module1.eo = Open(name + "_ex");
+				Module1.exLogHandle = Open(name + "_ex");
 			}
 		}
 	}
@@ -56,7 +56,7 @@ public partial class LogUtilCLP
 	{
 		unsafe
 		{
-			Module1.log_write(Module1.ep, level, eventId, Fill(format, args));
+			Module1.log_write(Module1.logHandle, level, eventId, Fill(format, args));
 		}
 	}
 
@@ -67,7 +67,7 @@ public partial class LogUtilCLP
 	{
 		unsafe
 		{
-			Module1.log_write(Module1.eo, level, eventId, Fill(format, args));
+			Module1.log_write(Module1.exLogHandle, level, eventId, Fill(format, args));
 		}
 	}
 

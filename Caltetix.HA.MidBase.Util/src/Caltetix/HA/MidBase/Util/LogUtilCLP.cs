@@ -24,15 +24,15 @@ public partial class LogUtilCLP
 		{
 			// Each handle is set to null after log_term so a repeated Term does not close it
 			// twice, and the next log call runs Init again.
-			if (Module1.ep != null)
+			if (Module1.logHandle != null)
 			{
-				Module1.log_term(Module1.ep);
-				Module1.ep = null;
+				Module1.log_term(Module1.logHandle);
+				Module1.logHandle = null;
 			}
-			if (Module1.eo != null)
+			if (Module1.exLogHandle != null)
 			{
-				Module1.log_term(Module1.eo);
-				Module1.eo = null;
+				Module1.log_term(Module1.exLogHandle);
+				Module1.exLogHandle = null;
 			}
 		}
 	}
@@ -48,7 +48,7 @@ public partial class LogUtilCLP
 		{
 			// Initializes lazily if either output is missing, so logging works without an explicit
 			// setup call.
-			if (Module1.ep == null || Module1.eo == null)
+			if (Module1.logHandle == null || Module1.exLogHandle == null)
 			{
 				Init();
 			}
@@ -71,7 +71,7 @@ public partial class LogUtilCLP
 	{
 		unsafe
 		{
-			if (Module1.ep == null || Module1.eo == null)
+			if (Module1.logHandle == null || Module1.exLogHandle == null)
 			{
 				Init();
 			}
@@ -91,7 +91,7 @@ public partial class LogUtilCLP
 	{
 		unsafe
 		{
-			if (Module1.ep == null || Module1.eo == null)
+			if (Module1.logHandle == null || Module1.exLogHandle == null)
 			{
 				Init();
 			}
@@ -110,7 +110,7 @@ public partial class LogUtilCLP
 	{
 		unsafe
 		{
-			if (Module1.ep == null || Module1.eo == null)
+			if (Module1.logHandle == null || Module1.exLogHandle == null)
 			{
 				Init();
 			}
@@ -130,7 +130,7 @@ public partial class LogUtilCLP
 	{
 		unsafe
 		{
-			if (Module1.ep == null || Module1.eo == null)
+			if (Module1.logHandle == null || Module1.exLogHandle == null)
 			{
 				Init();
 			}
@@ -149,7 +149,7 @@ public partial class LogUtilCLP
 	{
 		unsafe
 		{
-			if (Module1.ep == null || Module1.eo == null)
+			if (Module1.logHandle == null || Module1.exLogHandle == null)
 			{
 				Init();
 			}
@@ -169,7 +169,7 @@ public partial class LogUtilCLP
 	{
 		unsafe
 		{
-			if (Module1.ep == null || Module1.eo == null)
+			if (Module1.logHandle == null || Module1.exLogHandle == null)
 			{
 				Init();
 			}
@@ -188,7 +188,7 @@ public partial class LogUtilCLP
 	{
 		unsafe
 		{
-			if (Module1.ep == null || Module1.eo == null)
+			if (Module1.logHandle == null || Module1.exLogHandle == null)
 			{
 				Init();
 			}
@@ -226,9 +226,9 @@ public partial class LogUtilCLP
 				{
 					text += "%s";
 				}
-				// Only ep is checked here, because event entries go only to LogWrite and not to
-				// LogWrite_ex.
-				if (Module1.ep == null)
+				// Only logHandle is checked here, because event entries go only to LogWrite and not
+				// to LogWrite_ex.
+				if (Module1.logHandle == null)
 				{
 					Init();
 				}
