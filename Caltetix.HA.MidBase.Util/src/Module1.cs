@@ -136,45 +136,45 @@ internal partial class Module1
 	{
 		// Any reason other than uint.MaxValue means a DllMain callback is in progress;
 		// uint.MaxValue marks "not inside DllMain".
-		return (byte)((__native_dllmain_reason != uint.MaxValue) ? 1 : 0) != 0;
+		return __native_dllmain_reason != uint.MaxValue;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool IsInProcessAttach()
 	{
 		// Reason 1 is process attach; managed code run here is subject to the loader lock.
-		return (byte)((__native_dllmain_reason == 1) ? 1 : 0) != 0;
+		return __native_dllmain_reason == 1;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool IsInProcessDetach()
 	{
 		// Reason 0 is process detach.
-		return (byte)((__native_dllmain_reason == 0) ? 1 : 0) != 0;
+		return __native_dllmain_reason == 0;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool IsInVcclrit()
 	{
-		return (byte)((__native_vcclrit_reason != uint.MaxValue) ? 1 : 0) != 0;
+		return __native_vcclrit_reason != uint.MaxValue;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool IsSafeForManagedCode()
 	{
 		// Outside DllMain there is no loader-lock restriction, so managed code may run.
-		if ((byte)((__native_dllmain_reason != uint.MaxValue) ? 1 : 0) == 0)
+		if (__native_dllmain_reason == uint.MaxValue)
 		{
 			return true;
 		}
 		// A vcclrit reason set means startup is driven from the vcclrit path rather than the
 		// loader, so it is treated as allowed.
-		if ((byte)((__native_vcclrit_reason != uint.MaxValue) ? 1 : 0) != 0)
+		if (__native_vcclrit_reason != uint.MaxValue)
 		{
 			return true;
 		}
 		// Inside DllMain, only reasons other than process attach (1) and detach (0) are allowed.
-		return (byte)((__native_dllmain_reason != 1 && __native_dllmain_reason != 0) ? 1 : 0) != 0;
+		return __native_dllmain_reason != 1 && __native_dllmain_reason != 0;
 	}
 
 	internal unsafe static int KeepAliveCookie(void* cookie)
@@ -187,7 +187,7 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool NeedsInitialization()
 	{
-		return (byte)(((IsDefaultDomain() && !defaultDomainInitialized) || (HasNative() && !defaultDomainNativeInitialized && __native_startup_state == __enative_startup_state.__uninitialized)) ? 1 : 0) != 0;
+		return (IsDefaultDomain() && !defaultDomainInitialized) || (HasNative() && !defaultDomainNativeInitialized && __native_startup_state == __enative_startup_state.__uninitialized);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
@@ -277,9 +277,9 @@ internal partial class Module1
 		{
 			// The count is taken before the callbacks run; only the instance that brings it to
 			// zero calls UninitializeAfterLastModule.
-			bool num = System.Threading.Interlocked.Decrement(ref moduleCount) == 0;
+			bool isLastModule = System.Threading.Interlocked.Decrement(ref moduleCount) == 0;
 			_app_exit_callback();
-			if ((byte)(num ? 1 : 0) != 0)
+			if (isLastModule)
 			{
 				UninitializeAfterLastModule();
 			}
@@ -294,9 +294,9 @@ internal partial class Module1
 		{
 			// Undoes the increment made in Initialize; the last instance to leave calls
 			// UninitializeAfterLastModule.
-			bool num = System.Threading.Interlocked.Decrement(ref moduleCount) == 0;
+			bool isLastModule = System.Threading.Interlocked.Decrement(ref moduleCount) == 0;
 			AppExit();
-			if (num)
+			if (isLastModule)
 			{
 				UninitializeAfterLastModule();
 			}
@@ -353,7 +353,7 @@ internal partial class Module1
 			{
 				Cleanup(support, null);
 			}
-			ThrowModuleLoadException(GetRoot((StringRoot*)support), (Exception)null);
+			ThrowModuleLoadException(GetRoot((StringRoot*)support), null);
 		}
 	}
 
@@ -404,7 +404,7 @@ internal partial class Module1
 	{
 		if (lockHandle != null)
 		{
-			return (ValueType)GCHandle.FromIntPtr(new IntPtr(lockHandle));
+			return GCHandle.FromIntPtr(new IntPtr(lockHandle));
 		}
 		return null;
 	}
@@ -420,7 +420,7 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool IsLockInitialized()
 	{
-		return (byte)((GetLockObject() != null) ? 1 : 0) != 0;
+		return GetLockObject() != null;
 	}
 
 	[DebuggerStepThrough]
@@ -511,7 +511,7 @@ internal partial class Module1
 	internal unsafe static int _initatexit_m()
 	{
 		int result = 0;
-		if (InitLockAndCheck() == true)
+		if (InitLockAndCheck())
 		{
 			// 256 bytes hold 32 eight-byte function pointers, which matches the list size of 32
 			// set below.
@@ -528,7 +528,7 @@ internal partial class Module1
 	[DebuggerStepThrough]
 	internal unsafe static int _initatexit_app_domain()
 	{
-		if (InitLockAndCheck() == true)
+		if (InitLockAndCheck())
 		{
 			IntPtr intPtr = Marshal.AllocHGlobal(256);
 			__onexitbegin_app_domain = (delegate*<void>*)_encode_pointer(intPtr.ToPointer());

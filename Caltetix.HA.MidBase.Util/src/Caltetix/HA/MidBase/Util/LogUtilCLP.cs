@@ -54,12 +54,10 @@ public partial class LogUtilCLP
 			}
 			// ex must not be null, because ex.ToString() is called on it. The message and the
 			// exception text are separated by a newline.
-			string[] array = new string[1] { strMessage + "\n" + ex.ToString() };
 			// The same text goes to both outputs; level 8 is used for trace, 4 for info, 2 for
 			// warn and 1 for error.
-			LogWrite(8, 0u, "", 0, "", "%s", array);
-			string[] ex2 = new string[1] { strMessage + "\n" + ex.ToString() };
-			LogWrite_ex(8, 0u, "", 0, "", "%s", ex2);
+			LogWrite(8, 0u, "", 0, "", "%s", new string[1] { strMessage + "\n" + ex.ToString() });
+			LogWrite_ex(8, 0u, "", 0, "", "%s", new string[1] { strMessage + "\n" + ex.ToString() });
 		}
 	}
 
@@ -75,10 +73,8 @@ public partial class LogUtilCLP
 			{
 				Init();
 			}
-			string[] array = new string[1] { strMessage };
-			LogWrite(8, 0u, "", 0, "", "%s", array);
-			string[] ex = new string[1] { strMessage };
-			LogWrite_ex(8, 0u, "", 0, "", "%s", ex);
+			LogWrite(8, 0u, "", 0, "", "%s", new string[1] { strMessage });
+			LogWrite_ex(8, 0u, "", 0, "", "%s", new string[1] { strMessage });
 		}
 	}
 
@@ -95,10 +91,8 @@ public partial class LogUtilCLP
 			{
 				Init();
 			}
-			string[] array = new string[1] { strMessage + "\n" + ex.ToString() };
-			LogWrite(4, 0u, "", 0, "", "%s", array);
-			string[] ex2 = new string[1] { strMessage + "\n" + ex.ToString() };
-			LogWrite_ex(4, 0u, "", 0, "", "%s", ex2);
+			LogWrite(4, 0u, "", 0, "", "%s", new string[1] { strMessage + "\n" + ex.ToString() });
+			LogWrite_ex(4, 0u, "", 0, "", "%s", new string[1] { strMessage + "\n" + ex.ToString() });
 		}
 	}
 
@@ -114,10 +108,8 @@ public partial class LogUtilCLP
 			{
 				Init();
 			}
-			string[] array = new string[1] { strMessage };
-			LogWrite(4, 0u, "", 0, "", "%s", array);
-			string[] ex = new string[1] { strMessage };
-			LogWrite_ex(4, 0u, "", 0, "", "%s", ex);
+			LogWrite(4, 0u, "", 0, "", "%s", new string[1] { strMessage });
+			LogWrite_ex(4, 0u, "", 0, "", "%s", new string[1] { strMessage });
 		}
 	}
 
@@ -134,10 +126,8 @@ public partial class LogUtilCLP
 			{
 				Init();
 			}
-			string[] array = new string[1] { strMessage + "\n" + ex.ToString() };
-			LogWrite(2, 0u, "", 0, "", "%s", array);
-			string[] ex2 = new string[1] { strMessage + "\n" + ex.ToString() };
-			LogWrite_ex(2, 0u, "", 0, "", "%s", ex2);
+			LogWrite(2, 0u, "", 0, "", "%s", new string[1] { strMessage + "\n" + ex.ToString() });
+			LogWrite_ex(2, 0u, "", 0, "", "%s", new string[1] { strMessage + "\n" + ex.ToString() });
 		}
 	}
 
@@ -153,10 +143,8 @@ public partial class LogUtilCLP
 			{
 				Init();
 			}
-			string[] array = new string[1] { strMessage };
-			LogWrite(2, 0u, "", 0, "", "%s", array);
-			string[] ex = new string[1] { strMessage };
-			LogWrite_ex(2, 0u, "", 0, "", "%s", ex);
+			LogWrite(2, 0u, "", 0, "", "%s", new string[1] { strMessage });
+			LogWrite_ex(2, 0u, "", 0, "", "%s", new string[1] { strMessage });
 		}
 	}
 
@@ -173,10 +161,8 @@ public partial class LogUtilCLP
 			{
 				Init();
 			}
-			string[] array = new string[1] { strMessage + "\n" + ex.ToString() };
-			LogWrite(1, 0u, "", 0, "", "%s", array);
-			string[] ex2 = new string[1] { strMessage + "\n" + ex.ToString() };
-			LogWrite_ex(1, 0u, "", 0, "", "%s", ex2);
+			LogWrite(1, 0u, "", 0, "", "%s", new string[1] { strMessage + "\n" + ex.ToString() });
+			LogWrite_ex(1, 0u, "", 0, "", "%s", new string[1] { strMessage + "\n" + ex.ToString() });
 		}
 	}
 
@@ -192,10 +178,8 @@ public partial class LogUtilCLP
 			{
 				Init();
 			}
-			string[] array = new string[1] { strMessage };
-			LogWrite(1, 0u, "", 0, "", "%s", array);
-			string[] ex = new string[1] { strMessage };
-			LogWrite_ex(1, 0u, "", 0, "", "%s", ex);
+			LogWrite(1, 0u, "", 0, "", "%s", new string[1] { strMessage });
+			LogWrite_ex(1, 0u, "", 0, "", "%s", new string[1] { strMessage });
 		}
 	}
 
@@ -209,22 +193,20 @@ public partial class LogUtilCLP
 	{
 		unsafe
 		{
-			bool flag = true;
-			string text = null;
+			string format = null;
 			// When isEventLogger is false, nothing is written.
-			if (isEventLogger == flag)
+			if (isEventLogger)
 			{
-				text = null;
-				int arg2 = arg.Length;
+				int count = arg.Length;
 				// At most 10 parameters are used; for example, 12 arguments give a format of ten
 				// "%s" and the last two are ignored.
-				if (arg2 > 10)
+				if (count > 10)
 				{
-					arg2 = 10;
+					count = 10;
 				}
-				for (int i = 0; i < arg2; i++)
+				for (int i = 0; i < count; i++)
 				{
-					text += "%s";
+					format += "%s";
 				}
 				// Only logHandle is checked here, because event entries go only to LogWrite and not
 				// to LogWrite_ex.
@@ -236,11 +218,10 @@ public partial class LogUtilCLP
 				// written in its place.
 				if (arg.Length == 0)
 				{
-					string[] array = new string[1] { "" };
-					LogWrite(32768, eid, "", 0, "", "%s", array);
+					LogWrite(32768, eid, "", 0, "", "%s", new string[1] { "" });
 					return;
 				}
-				LogWrite(32768, eid, "", 0, "", text, arg);
+				LogWrite(32768, eid, "", 0, "", format, arg);
 			}
 		}
 	}
