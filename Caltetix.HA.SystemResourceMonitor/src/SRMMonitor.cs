@@ -267,7 +267,7 @@ namespace Caltetix.HA.SystemResourceMonitor.MonitorFunction
                 LogUtilCLP.Error(Resource.FailedSRM);
                 // These event IDs are passed to the event log as they are and are the same in
                 // every startup-failure path.
-                LogUtilCLP.EventLog(0xC0004F53, true);
+                LogUtilCLP.EventLog((uint)enumEventId.FailedSRM, true);
                 LogUtilCLP.Term();
                 // 異常終了
                 Environment.Exit(1);
@@ -275,7 +275,7 @@ namespace Caltetix.HA.SystemResourceMonitor.MonitorFunction
             catch (SGFileReadException)
             {
                 LogUtilCLP.Error(Resource.FailedReadingSGFile);
-                LogUtilCLP.EventLog(0xC0004F4D, true);
+                LogUtilCLP.EventLog((uint)enumEventId.FailedReadingSGFile, true);
                 LogUtilCLP.Term();
                 // 異常終了
                 Environment.Exit(1);
@@ -285,7 +285,7 @@ namespace Caltetix.HA.SystemResourceMonitor.MonitorFunction
                 LogUtilCLP.Trace(e.ToString());
                 //起動失敗のEventLog出力
                 LogUtilCLP.Error(Resource.FailedSRM);
-                LogUtilCLP.EventLog(0xC0004F53, true);
+                LogUtilCLP.EventLog((uint)enumEventId.FailedSRM, true);
                 LogUtilCLP.Term();
                 // 異常終了
                 Environment.Exit(1);
@@ -824,7 +824,7 @@ namespace Caltetix.HA.SystemResourceMonitor.MonitorFunction
                                     // straight after.
                                     Analyze();
                                     LogUtilCLP.Error(Resource.FailedSRM);
-                                    LogUtilCLP.EventLog(0xC0004F53, true);
+                                    LogUtilCLP.EventLog((uint)enumEventId.FailedSRM, true);
                                     LogUtilCLP.Term();
                                     // 異常終了
                                     Environment.Exit(1);
@@ -861,7 +861,7 @@ namespace Caltetix.HA.SystemResourceMonitor.MonitorFunction
                     {
                         LogUtilCLP.Error(Resource.FailedSRM);
                         //起動失敗のEventLog出力
-                        LogUtilCLP.EventLog(0xC0004F53, true);                 
+                        LogUtilCLP.EventLog((uint)enumEventId.FailedSRM, true);                 
                         LogUtilCLP.Term();
                         // 異常終了
                         Environment.Exit(1);                        
@@ -934,7 +934,7 @@ namespace Caltetix.HA.SystemResourceMonitor.MonitorFunction
                                 );
                             LogUtilCLP.Error(string.Format(Resource.FailedSRM));
                             //起動失敗のEventLog出力
-                            LogUtilCLP.EventLog(0xC0004F53, true);
+                            LogUtilCLP.EventLog((uint)enumEventId.FailedSRM, true);
                         
                             // 異常終了
                             Environment.Exit(1);
