@@ -331,10 +331,10 @@ namespace Caltetix.HA.SystemResourceMonitor.MonitorFunction
 
             // Holds the system resources reported in error by the latest process/system analysis,
             // so the disk-capacity clear pass does not send "clear" for them.
-            List<string> wmiErrScannList = new List<string>();
+            List<string> systemErrorRscList = new List<string>();
             // Holds the resources reported in error by the latest disk-capacity analysis, so the
             // system clear pass does not send "clear" for them.
-            List<string> allScannList = new List<string>();
+            List<string> diskErrorRscList = new List<string>();
 
             //推移グラフ情報取得の設定値取得
             try
@@ -491,7 +491,7 @@ namespace Caltetix.HA.SystemResourceMonitor.MonitorFunction
                                 // The system error list is rebuilt on every analysis, so a
                                 // resource that has recovered stops suppressing disk "clear"
                                 // notices.
-                                wmiErrScannList.Clear();
+                                systemErrorRscList.Clear();
 
                                 // A non-null exception is how the analyzer reports that limits
                                 // were exceeded. Null means every resource was within its limits.
@@ -584,7 +584,7 @@ namespace Caltetix.HA.SystemResourceMonitor.MonitorFunction
                                                                 // Recorded so that the disk-capacity clear pass does
                                                                 // not send "clear diskcap" for a resource that is in
                                                                 // system error.
-                                                                wmiErrScannList.Add(systemRscName);
+                                                                systemErrorRscList.Add(systemRscName);
                                                             }
                                                             else if (errorSystemRscNameList == null)
                                                             {
@@ -595,7 +595,7 @@ namespace Caltetix.HA.SystemResourceMonitor.MonitorFunction
                                                                 // A resource that the last disk analysis reported in
                                                                 // error is not sent "clear system", so that one
                                                                 // clear does not hide the disk error.
-                                                                if (!allScannList.Contains(systemRscName))
+                                                                if (!diskErrorRscList.Contains(systemRscName))
                                                                 {
                                                                     // 正常状態を監視部へ通知する
                                                                     CallShmWrite(actionSystemScript, "clear system " + systemRscName, systemRscName);
@@ -604,9 +604,9 @@ namespace Caltetix.HA.SystemResourceMonitor.MonitorFunction
                                                                 // Since the list was cleared above, this has an
                                                                 // effect only if the same name appeared earlier in
                                                                 // this loop.
-                                                                if (wmiErrScannList.Contains(systemRscName))
+                                                                if (systemErrorRscList.Contains(systemRscName))
                                                                 {
-                                                                    wmiErrScannList.Remove(systemRscName);
+                                                                    systemErrorRscList.Remove(systemRscName);
                                                                 }
                                                             }
                                                         }
@@ -640,7 +640,7 @@ namespace Caltetix.HA.SystemResourceMonitor.MonitorFunction
                                         {
                                             foreach (var tmpRscName in rscNameList)
                                             {
-                                                if (!allScannList.Contains(tmpRscName))
+                                                if (!diskErrorRscList.Contains(tmpRscName))
                                                 {
                                                     //正常状態を監視部へ通知する
                                                     CallShmWrite(actionSystemScript, "clear system " + tmpRscName, tmpRscName);
@@ -706,7 +706,7 @@ namespace Caltetix.HA.SystemResourceMonitor.MonitorFunction
                                     // The disk error list is rebuilt from this analysis. A
                                     // timed-out DiskAnalyze leaves the old exception, and the same
                                     // list is rebuilt from it.
-                                    allScannList.Clear();
+                                    diskErrorRscList.Clear();
 
                                     if (diskAnalyzeException != null)
                                     {
@@ -741,7 +741,7 @@ namespace Caltetix.HA.SystemResourceMonitor.MonitorFunction
                                                                 // Recorded so that the system clear pass does not
                                                                 // send "clear system" while this resource is in disk
                                                                 // error.
-                                                                allScannList.Add(tmpResult.ResourceName);
+                                                                diskErrorRscList.Add(tmpResult.ResourceName);
                                                             }
                                                         }
                                                         else
@@ -759,7 +759,7 @@ namespace Caltetix.HA.SystemResourceMonitor.MonitorFunction
                                         else
                                         {
                                             // A non-analysis exception is only traced. No disk
-                                            // notices are sent and allScannList stays empty.
+                                            // notices are sent and diskErrorRscList stays empty.
                                             LogUtilCLP.Trace(diskAnalyzeException.ToString());
                                         }
                                     }
@@ -777,10 +777,10 @@ namespace Caltetix.HA.SystemResourceMonitor.MonitorFunction
                                             {
                                                 foreach (var tmpRscName in rscNameList)
                                                 {
-                                                    // wmiErrScannList comes from the latest
+                                                    // systemErrorRscList comes from the latest
                                                     // process/system analysis, so this depends on the
                                                     // relative timing of the two analysis timers.
-                                                    if (!wmiErrScannList.Contains(tmpRscName))
+                                                    if (!systemErrorRscList.Contains(tmpRscName))
                                                     {
                                                         //正常状態を監視部へ通知する
                                                         CallShmWrite(actionSystemScript,
